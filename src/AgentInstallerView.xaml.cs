@@ -23,6 +23,14 @@ namespace welviBex.Backup.InitialBackup.Views
                 this.FakePwBox.Text = this.PasswordBox.Password;
                 this.FakeSchlüssel3.Text = this.DEFAULT2.Password;
         }
+
+        /// <summary>
+        /// Opens the licence window over this view's window.
+        /// </summary>
+        private void LizenzShowClick(object sender, RoutedEventArgs e)
+        {
+            new Lizenz { Owner = Window.GetWindow(this) }.Show();
+        }
        
     }
 }

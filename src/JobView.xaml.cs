@@ -1,7 +1,10 @@
 #region using
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Caliburn.Micro;
 using MahApps.Metro.Controls;
+using welviBex.Backup.InitialBackup.Models;
 using welviBex.Backup.InitialBackup.ViewModels;
 #endregion
 
@@ -53,6 +56,32 @@ namespace welviBex.Backup.InitialBackup.Views
 
         private void Jobs_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+        }
+
+        void OpenBrowseFolderDialogClick(object sender, RoutedEventArgs e)
+        {
+            var _vm = (JobViewModel)this.DataContext;
+            _vm.OpenBrowseFolderDialog(_vm.SelectedJob);
+        }
+
+        void StepOneClick(object sender, RoutedEventArgs e)
+        {
+            var _vm = (JobViewModel)this.DataContext;
+            _vm.OpenBrowseFolderDialogStepOne((BindableCollection<Job>)_vm.Jobs);
+        }
+
+        void StepThreeClick(object sender, RoutedEventArgs e)
+        {
+            var _vm = (JobViewModel)this.DataContext;
+            _vm.OpenFtpCredentialsDialog((BindableCollection<Job>)_vm.Jobs);
+        }
+
+        /// <summary>
+        /// Runs the backup of the checked jobs in the grid's row order.
+        /// </summary>
+        void StepFourClick(object sender, RoutedEventArgs e)
+        {
+            ((JobViewModel)this.DataContext).RunBackup(this.Jobs.Items);
         }
 
     }

@@ -1,5 +1,7 @@
+using System.Windows;
 using System.Windows.Controls;
 using MahApps.Metro.Controls;
+using welviBex.Backup.InitialBackup.ViewModels;
 
 namespace welviBex.Backup.InitialBackup.Views
 {
@@ -14,6 +16,21 @@ namespace welviBex.Backup.InitialBackup.Views
         public ShellView()
         {
             InitializeComponent();
+        }
+
+        private async void HomeNaviGateClick(object sender, RoutedEventArgs e)
+        {
+            await ((ShellViewModel)this.DataContext).HomeNaviGate();
+        }
+
+        private async void AgentInstallerNaviGateClick(object sender, RoutedEventArgs e)
+        {
+            await ((ShellViewModel)this.DataContext).AgentInstallerNaviGate();
+        }
+
+        private async void InitialBackupToolNaviGateClick(object sender, RoutedEventArgs e)
+        {
+            await ((ShellViewModel)this.DataContext).InitialBackupToolNaviGate();
         }
     }
 }

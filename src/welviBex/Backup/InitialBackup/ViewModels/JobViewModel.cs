@@ -6,6 +6,7 @@ namespace welviBex.Backup.InitialBackup.ViewModels
     using System.IO;
     using System.Linq;
     using System.Security.Authentication;
+    using System.Threading;
     using System.Threading.Tasks;
     using System.Windows;
     using Caliburn.Micro;
@@ -21,6 +22,7 @@ namespace welviBex.Backup.InitialBackup.ViewModels
     using System.Security.Cryptography;
     using System.Windows.Controls;
     using MahApps.Metro.Controls.Dialogs;
+    using FtpServer = Models.FtpServer;
 
     /// <summary>
     /// Wizard state for the first local copy: each step's "Completed", "Enabled" and foreground
@@ -49,7 +51,7 @@ namespace welviBex.Backup.InitialBackup.ViewModels
             this.agentConfigurationService = agentConfigurationService;
             this.dialogCoordinator = dialogCoordinator;
 
-            // A change to any application setting reruns OnActivate, which reloads the server and
+            // A change to any application setting reruns OnActivatedAsync, which reloads the server and
             // replaces Jobs with new objects.
             Settings.Default.PropertyChanged += Default_PropertyChanged;
             
@@ -57,7 +59,7 @@ namespace welviBex.Backup.InitialBackup.ViewModels
 
         private void Default_PropertyChanged (object sender, PropertyChangedEventArgs e)
         {
-            OnActivate();
+            OnActivatedAsync(CancellationToken.None);
         }
 
         public Server Server
@@ -272,7 +274,7 @@ namespace welviBex.Backup.InitialBackup.ViewModels
         /// <summary>
         /// Called when the view activated.
         /// </summary>
-        protected override void OnActivate()
+        protected override Task OnActivatedAsync(CancellationToken cancellationToken)
         {
             GetInstallPfad();
 
@@ -310,6 +312,8 @@ namespace welviBex.Backup.InitialBackup.ViewModels
                 // re-enables step four.
                 job.PropertyChanged += this.OnIsCheckedPropertyChanged;
             }
+
+            return Task.CompletedTask;
         }
 
         private Server GetServerFromAgent()
@@ -732,7 +736,7 @@ namespace welviBex.Backup.InitialBackup.ViewModels
                 ProgressDialogController.SetMessage($"{Resources.Message_PleaseWaitForFileUpload}: {Path.GetFileName(file)}");
                 // Remote files are overwritten and missing remote directories are created. Each
                 // file is verified by checksum after transfer.
-                await ftpClient.UploadFileAsync(file, ftpPath + "\\" + safesetFile, FtpExists.Overwrite, true, FtpVerify.OnlyChecksum, progress).ConfigureAwait(false);
+                await ftpClient.UploadFileAsync(file, ftpPath + "\\" + safesetFile, FtpRemoteExists.Overwrite, true, FtpVerify.OnlyChecksum, progress).ConfigureAwait(false);
             }
 
             if (ftpClient.IsConnected)
@@ -842,7 +846,7 @@ namespace welviBex.Backup.InitialBackup.ViewModels
                 this.SelectedJob = this.Jobs.FirstOrDefault();
                 foreach (var job in this.Jobs)
                 {
-                    // Same wiring as OnActivate, because the jobs here are new objects.
+                    // Same wiring as OnActivatedAsync, because the jobs here are new objects.
                     job.PropertyChanged += (s, e) =>
                     {
                         this.NotifyOfPropertyChange("StepOneCompleted");
