@@ -41,12 +41,14 @@ namespace welviBex.Backup.InitialBackup.Tests
                     var jobViewModel = new JobViewModel(new AgentConfigurationService(), new DialogCoordinator());
                     await ((IActivate)jobViewModel).ActivateAsync();
 
-                    WaitFor(() => jobViewModel.JobAngelegtVisible == "Visible", 5);
+                    // The other tests' view models have no agent key, so they poll on pool threads
+                    // too, and the scans here may start some seconds late.
+                    WaitFor(() => jobViewModel.JobAngelegtVisible == "Visible", 30);
                     Assert.Equal("Visible", jobViewModel.JobAngelegtVisible);
                     Assert.Equal(clientDataDirectory, jobViewModel.AgentInstallPfad);
 
                     File.WriteAllText(Path.Combine(clientDataDirectory, "Job1.vvc"), "Job1");
-                    WaitFor(() => jobViewModel.JobAngelegtVisible == "Hidden", 12);
+                    WaitFor(() => jobViewModel.JobAngelegtVisible == "Hidden", 30);
                     Assert.Equal("Hidden", jobViewModel.JobAngelegtVisible);
                 }
                 finally

@@ -108,8 +108,9 @@ namespace welviBex.Backup.InitialBackup.ViewModels
                 string systemRoot = Path.GetPathRoot(Environment.SystemDirectory);
                 // Any path containing the system root (e.g. "C:\") is rejected. The drive type is
                 // taken from the first character, so the path must start with a drive letter:
-                // "D:\Backup" is checked as drive D.
-                return this.Jobs.Any(j => !j.BackupPath.Contains(systemRoot) && !String.IsNullOrEmpty(j.BackupPath) && new DriveInfo(j.BackupPath.Substring(0, 1)).DriveType != DriveType.Network);
+                // "D:\Backup" is checked as drive D. An unset path and a network share (UNC path,
+                // "\\server\share") are rejected before that.
+                return this.Jobs.Any(j => !String.IsNullOrEmpty(j.BackupPath) && !j.BackupPath.Contains(systemRoot) && !j.BackupPath.StartsWith(@"\\") && new DriveInfo(j.BackupPath.Substring(0, 1)).DriveType != DriveType.Network);
             }
         }
 
@@ -362,10 +363,10 @@ namespace welviBex.Backup.InitialBackup.ViewModels
 
             if (browseFolderDialog.ShowDialog() == true)
             {
-                DriveInfo di = new DriveInfo(browseFolderDialog.FileName.Substring(0, 1));
+                DriveInfo di = browseFolderDialog.FileName.StartsWith(@"\\") ? null : new DriveInfo(browseFolderDialog.FileName.Substring(0, 1));
                 // The disk figures change only when the drive is ready; otherwise the previous
-                // values stay.
-                if (di.IsReady == true)
+                // values stay. A network share (UNC path) has no drive, so there are no figures.
+                if (di?.IsReady == true)
                 {
                     job.TotalDiskSpaceOfBackupDrive = di.TotalSize;
                     // Used space is TotalSize minus AvailableFreeSpace, e.g. 500 GB total with 120
@@ -454,12 +455,12 @@ namespace welviBex.Backup.InitialBackup.ViewModels
             if (browseFolderDialog.ShowDialog() == true)
             {
                 // One folder is applied to every job. The drive is read once, but IsReady is
-                // queried per job.
-                DriveInfo di = new DriveInfo(browseFolderDialog.FileName.Substring(0, 1));
+                // queried per job. A network share (UNC path) has no drive and no figures.
+                DriveInfo di = browseFolderDialog.FileName.StartsWith(@"\\") ? null : new DriveInfo(browseFolderDialog.FileName.Substring(0, 1));
 
                 foreach (var job in jobs)
                 {
-                    if (di.IsReady == true)
+                    if (di?.IsReady == true)
                     {
                         job.TotalDiskSpaceOfBackupDrive = di.TotalSize;
                         job.UsedDiskSpaceOfBackupDrive = di.TotalSize - di.AvailableFreeSpace;
@@ -478,7 +479,6 @@ namespace welviBex.Backup.InitialBackup.ViewModels
             ProgressDialogController = await this.dialogCoordinator.ShowProgressAsync(this, Resources.Message_PleaseWait, Resources.Message_PrepareBackup);
             ProgressDialogController.SetIndeterminate();
 
-            var server = this.agentConfigurationService.GetServer();
             // Jobs are processed in the grid's current row order. A checked job not found in the
             // grid gets index -1 and sorts first.
             IList<Job> sortedItems = dataGridItems.OfType<Job>().ToList();
@@ -494,97 +494,115 @@ namespace welviBex.Backup.InitialBackup.ViewModels
 
             int i = 0;
 
-            foreach (var job in jobs)
+            try
             {
-                i++;
-                // The layout is BackupPath\Vault\Account\Computer\Job. Upload later depends on
-                // this path.
-                var fullBackupPath = Path.Combine(job.BackupPath, server.VaultName, server.Account, server.ComputerName, job.Name);
-                Directory.CreateDirectory(fullBackupPath);
+                var server = this.agentConfigurationService.GetServer();
 
-                string jobProgress = (jobCount > 1) ? $"({i}/{jobCount})" : "";
-                ProgressDialogController.SetTitle("Job: " + job.Name + " " + jobProgress);
-                ProgressDialogController.SetMessage($"{Resources.Message_CreateMetaData}: {server.NetAddress}");
-                // The first call passes true (metadata), the second false. The synch and the
-                // safeset number come between them.
-                await this.agentConfigurationService.RunBackup(server, job, true);
-
-                ProgressDialogController.SetMessage($"{Resources.Message_SynchSafesetData}");
-                await this.agentConfigurationService.RunSynch(server, job);
-
-                // Computed after RunSynch, so it reflects the .cat files present at that point.
-                job.Safeset = this.RetrieveNextSafeset(job.Name);
-
-                ProgressDialogController.SetMessage($"{Resources.Message_PleaseWaitForStart}");
-
-                // Only file-name events are watched. Each new file's name is shown as the chunk
-                // being processed.
-                var fileSystemWatcher = new FileSystemWatcher(fullBackupPath, "*.*");
-                fileSystemWatcher.NotifyFilter = NotifyFilters.FileName;
-                fileSystemWatcher.EnableRaisingEvents = true;
-                fileSystemWatcher.Created += (sender, e) =>
+                foreach (var job in jobs)
                 {
-                    ProgressDialogController.SetMessage($"{Resources.Message_ProcessingChunk1} {e.Name} {Resources.Message_ProcessingChunk2}");
-                };
-                await this.agentConfigurationService.RunBackup(server, job, false);
+                    i++;
+                    // The layout is BackupPath\Vault\Account\Computer\Job. Upload later depends on
+                    // this path.
+                    var fullBackupPath = Path.Combine(job.BackupPath, server.VaultName, server.Account, server.ComputerName, job.Name);
+                    Directory.CreateDirectory(fullBackupPath);
 
-                await Task.Delay(random.Next(500, 2001));
+                    string jobProgress = (jobCount > 1) ? $"({i}/{jobCount})" : "";
+                    ProgressDialogController.SetTitle("Job: " + job.Name + " " + jobProgress);
+                    ProgressDialogController.SetMessage($"{Resources.Message_CreateMetaData}: {server.NetAddress}");
+                    // The first call passes true (metadata), the second false. The synch and the
+                    // safeset number come between them.
+                    await this.agentConfigurationService.RunBackup(server, job, true);
 
-                // Disposed only after the second backup call and a further delay, so late file
-                // events can still update the message.
-                fileSystemWatcher.Dispose();
+                    ProgressDialogController.SetMessage($"{Resources.Message_SynchSafesetData}");
+                    await this.agentConfigurationService.RunSynch(server, job);
 
-                if (Directory.Exists(fullBackupPath))
-                {
-                    ProgressDialogController.SetMessage($"{Resources.Message_PleaseWaitForHash}");
-                    await Task.Delay(random.Next(5000, 10001));
-                    // The manifest takes vault, account and computer from the server loaded at
-                    // activation, not the one fetched above.
-                    XmlDocument xml = this.CreateJobXmlFile(job);
+                    // Computed after RunSynch, so it reflects the .cat files present at that point.
+                    job.Safeset = this.RetrieveNextSafeset(job.Name);
 
-                    // Matches every file of this safeset, e.g. safeset "00000013" matches
-                    // "00000013.*". The manifest is not written until after this loop.
-                    foreach (string file in Directory.GetFiles(fullBackupPath, job.Safeset + ".*"))
+                    ProgressDialogController.SetMessage($"{Resources.Message_PleaseWaitForStart}");
+
+                    // Only file-name events are watched. Each new file's name is shown as the chunk
+                    // being processed.
+                    var fileSystemWatcher = new FileSystemWatcher(fullBackupPath, "*.*");
+                    fileSystemWatcher.NotifyFilter = NotifyFilters.FileName;
+                    fileSystemWatcher.EnableRaisingEvents = true;
+                    fileSystemWatcher.Created += (sender, e) =>
                     {
-                        XmlNode xmlSafesetsNode = xml.SelectSingleNode("/InitialBackup/Chunks");
+                        ProgressDialogController.SetMessage($"{Resources.Message_ProcessingChunk1} {e.Name} {Resources.Message_ProcessingChunk2}");
+                    };
+                    try
+                    {
+                        await this.agentConfigurationService.RunBackup(server, job, false);
 
-                        XmlElement xmlElement = xml.CreateElement(string.Empty, "Chunk", string.Empty);
-                        XmlText xmlText = xml.CreateTextNode(Path.GetFileName(file));
-                        XmlAttribute xmlAttribute = xml.CreateAttribute(string.Empty, "Hash", string.Empty);
-
-                        try
-                        {
-                            using (var stream = File.OpenRead(file))
-                            {
-                                ProgressDialogController.SetMessage($"{Resources.Message_PleaseWaitForHash}: {Path.GetFileName(file)}");
-                                xmlAttribute.Value = await stream.GetHashAsync<MD5CryptoServiceProvider>();
-                                xmlAttribute.Value = xmlAttribute.Value.ToUpperInvariant();
-                            }
-                        }
-                        catch
-                        {
-                            // A file that cannot be read still gets a Chunk entry, with this text
-                            // in place of a hash.
-                            xmlAttribute.Value = "Could not read file hash.";
-                        }
-
-                        xmlElement.SetAttributeNode(xmlAttribute);
-                        xmlElement.AppendChild(xmlText);
-                        xmlSafesetsNode.AppendChild(xmlElement);
+                        await Task.Delay(random.Next(500, 2001));
+                    }
+                    finally
+                    {
+                        // Disposed only after the second backup call and a further delay, so late
+                        // file events can still update the message, or when that call throws.
+                        fileSystemWatcher.Dispose();
                     }
 
-                    // Saved before the upload, so the upload's "<safeset>.*" pattern includes the
-                    // manifest.
-                    xml.Save(Path.Combine(fullBackupPath, job.Safeset + ".xml"));
-
-                    // Upload needs both the per-job checkbox and stored credentials; otherwise the
-                    // job stays local.
-                    if (job.IsFtpUploadChecked && job.FtpCredentials != null)
+                    if (Directory.Exists(fullBackupPath))
                     {
-                        ProgressDialogController.SetMessage($"{Resources.Message_PleaseWaitForUpload}: {job.FtpCredentials.Uri}");
-                        await this.UploadSafeset(job.FtpCredentials, fullBackupPath, job.Safeset).ConfigureAwait(false);
+                        ProgressDialogController.SetMessage($"{Resources.Message_PleaseWaitForHash}");
+                        await Task.Delay(random.Next(5000, 10001));
+                        // The manifest takes vault, account and computer from the server fetched
+                        // above, which also named the backup folder.
+                        XmlDocument xml = this.CreateJobXmlFile(job, server);
+
+                        // Matches every file of this safeset, e.g. safeset "00000013" matches
+                        // "00000013.*". The manifest is not written until after this loop.
+                        foreach (string file in Directory.GetFiles(fullBackupPath, job.Safeset + ".*"))
+                        {
+                            XmlNode xmlSafesetsNode = xml.SelectSingleNode("/InitialBackup/Chunks");
+
+                            XmlElement xmlElement = xml.CreateElement(string.Empty, "Chunk", string.Empty);
+                            XmlText xmlText = xml.CreateTextNode(Path.GetFileName(file));
+                            XmlAttribute xmlAttribute = xml.CreateAttribute(string.Empty, "Hash", string.Empty);
+
+                            try
+                            {
+                                using (var stream = File.OpenRead(file))
+                                {
+                                    ProgressDialogController.SetMessage($"{Resources.Message_PleaseWaitForHash}: {Path.GetFileName(file)}");
+                                    xmlAttribute.Value = await stream.GetHashAsync<MD5CryptoServiceProvider>();
+                                    xmlAttribute.Value = xmlAttribute.Value.ToUpperInvariant();
+                                }
+                            }
+                            catch
+                            {
+                                // A file that cannot be read still gets a Chunk entry, with this text
+                                // in place of a hash.
+                                xmlAttribute.Value = "Could not read file hash.";
+                            }
+
+                            xmlElement.SetAttributeNode(xmlAttribute);
+                            xmlElement.AppendChild(xmlText);
+                            xmlSafesetsNode.AppendChild(xmlElement);
+                        }
+
+                        // Saved before the upload, so the upload's "<safeset>.*" pattern includes the
+                        // manifest.
+                        xml.Save(Path.Combine(fullBackupPath, job.Safeset + ".xml"));
+
+                        // Upload needs both the per-job checkbox and stored credentials; otherwise the
+                        // job stays local.
+                        if (job.IsFtpUploadChecked && job.FtpCredentials != null)
+                        {
+                            ProgressDialogController.SetMessage($"{Resources.Message_PleaseWaitForUpload}: {job.FtpCredentials.Uri}");
+                            await this.UploadSafeset(job.FtpCredentials, fullBackupPath, job.Safeset);
+                        }
                     }
                 }
+            }
+            catch (Exception exception)
+            {
+                // A step that throws ends the run: the progress dialog closes and the error is
+                // shown. BackupCompleted stays false, so step four can run again.
+                await ProgressDialogController.CloseAsync();
+                await this.dialogCoordinator.ShowMessageAsync(this, Resources.Warning, exception.Message);
+                return;
             }
 
             await ProgressDialogController.CloseAsync();
@@ -613,7 +631,7 @@ namespace welviBex.Backup.InitialBackup.ViewModels
             }
         }
 
-        private XmlDocument CreateJobXmlFile(Job job)
+        private XmlDocument CreateJobXmlFile(Job job, Server server)
         {
             var document = new XmlDocument();
 
@@ -627,17 +645,17 @@ namespace welviBex.Backup.InitialBackup.ViewModels
             document.AppendChild(documentElement);
 
             XmlElement vaultElement = document.CreateElement(string.Empty, "Vault", string.Empty);
-            XmlText vaultText = document.CreateTextNode(this.server.VaultName);
+            XmlText vaultText = document.CreateTextNode(server.VaultName);
             vaultElement.AppendChild(vaultText);
             documentElement.AppendChild(vaultElement);
 
             XmlElement accountElement = document.CreateElement(string.Empty, "Account", string.Empty);
-            XmlText accountText = document.CreateTextNode(this.server.Account);
+            XmlText accountText = document.CreateTextNode(server.Account);
             accountElement.AppendChild(accountText);
             documentElement.AppendChild(accountElement);
 
             XmlElement computerElement = document.CreateElement(string.Empty, "Computer", string.Empty);
-            XmlText computerText = document.CreateTextNode(this.server.ComputerName);
+            XmlText computerText = document.CreateTextNode(server.ComputerName);
             computerElement.AppendChild(computerText);
             documentElement.AppendChild(computerElement);
 
@@ -772,7 +790,7 @@ namespace welviBex.Backup.InitialBackup.ViewModels
                 {
                     using (RegistryKey subKey = localKey.OpenSubKey(@"SOFTWARE\EVault\InfoStage\Agent"))
                     {
-                        if (subKey != null)
+                        if (subKey?.GetValue("ClientDataDir") != null)
                         {
                             // Reads the 64-bit registry view, so a 32-bit process still sees the
                             // agent's key.
@@ -790,7 +808,6 @@ namespace welviBex.Backup.InitialBackup.ViewModels
         }
 
         private string _jobAngelegtVisible;
-        private int VVCDatein = 0;
 
         public string JobAngelegtVisible
         {
@@ -816,9 +833,9 @@ namespace welviBex.Backup.InitialBackup.ViewModels
                 {
                     System.Threading.Thread.Sleep(5000);
                     DirectoryInfo di = new DirectoryInfo(AgentInstallPfad);
-                    VVCDatein = 0;
+                    int VVCDatein = 0;
 
-                    foreach (FileInfo fiTemp in di.GetFiles())
+                    foreach (FileInfo fiTemp in di.Exists ? di.GetFiles() : new FileInfo[0])
                     {
                         // Counts names containing "vvc" (case-sensitive), except those containing
                         // "Global.vvc". At least one such file hides the notice.
@@ -873,14 +890,15 @@ namespace welviBex.Backup.InitialBackup.ViewModels
 
         public void getVVCDateien()
         {
-            // Reset before the task starts, so the count covers only this scan.
-            VVCDatein = 0;
+            // Each scan counts in its own variable, so scans running at the same time don't mix.
+            int VVCDatein = 0;
 
             Task.Run(() =>
             {
                 DirectoryInfo di = new DirectoryInfo(AgentInstallPfad);
 
-                foreach (FileInfo fiTemp in di.GetFiles())
+                // A missing folder, as with no agent installed ("nicht da"), holds no job file.
+                foreach (FileInfo fiTemp in di.Exists ? di.GetFiles() : new FileInfo[0])
                 {
                     if (fiTemp.Name.Contains("vvc"))
                     {
