@@ -335,8 +335,7 @@ namespace welviBex.Backup.InitialBackup.ViewModels
         {
             try
             {
-                var jobs = this.agentConfigurationService.GetAvailableJobs();
-                return jobs;
+                return this.agentConfigurationService.GetAvailableJobs();
             }
             catch (System.Exception)
             {
