@@ -554,7 +554,7 @@ namespace welviBex.Backup.InitialBackup.ViewModels
                         // "00000013.*". The manifest is not written until after this loop.
                         foreach (string file in Directory.GetFiles(fullBackupPath, job.Safeset + ".*"))
                         {
-                            XmlNode xmlSafesetsNode = xml.SelectSingleNode("/InitialBackup/Chunks");
+                            XmlNode xmlChunksNode = xml.SelectSingleNode("/InitialBackup/Chunks");
 
                             XmlElement xmlElement = xml.CreateElement(string.Empty, "Chunk", string.Empty);
                             XmlText xmlText = xml.CreateTextNode(Path.GetFileName(file));
@@ -578,7 +578,7 @@ namespace welviBex.Backup.InitialBackup.ViewModels
 
                             xmlElement.SetAttributeNode(xmlAttribute);
                             xmlElement.AppendChild(xmlText);
-                            xmlSafesetsNode.AppendChild(xmlElement);
+                            xmlChunksNode.AppendChild(xmlElement);
                         }
 
                         // Saved before the upload, so the upload's "<safeset>.*" pattern includes the
@@ -669,8 +669,8 @@ namespace welviBex.Backup.InitialBackup.ViewModels
             documentElement.AppendChild(safesetElement);
 
             // Filled by RunBackup with one Chunk element per file.
-            XmlElement safesetsElement = document.CreateElement(string.Empty, "Chunks", string.Empty);
-            documentElement.AppendChild(safesetsElement);
+            XmlElement chunksElement = document.CreateElement(string.Empty, "Chunks", string.Empty);
+            documentElement.AppendChild(chunksElement);
 
             return document;
         }
